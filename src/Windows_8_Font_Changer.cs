@@ -81,9 +81,6 @@ namespace Windows_8_Font_Changer
         private void Windows_8_Font_Changer_Load(object sender, EventArgs e)
         {
             this.LoadInstalledFonts();
-            // Selecting the first item here fills itemName and lastSubKey before any font can be
-            // chosen. ChangeFont relies on both.
-            this.cmbItem.SelectedIndex = 0;
             for (int i = 0; i < 5; i++)
             {
                 this.currentItemName[i] = this.cmbItem.Items[i].ToString();
@@ -93,8 +90,8 @@ namespace Windows_8_Font_Changer
                 this.fontName = "";
                 // Only bytes of 0x20 and above are kept, so the zero high bytes and the zero
                 // padding drop out. For example, 41 00 72 00 69 00 61 00 6C 00 00 … reads back as
-                // "Arial". The last 28 bytes are never scanned.
-                for (int j = 28; j < (this.lastSubKey.Length - 28); j++)
+                // "Arial".
+                for (int j = 28; j < this.lastSubKey.Length; j++)
                 {
                     if (this.lastSubKey[j] >= 0x20)
                     {
@@ -105,6 +102,9 @@ namespace Windows_8_Font_Changer
                 // the five entries of cmbItem.
                 this.currentFontName[i] = this.fontName;
             }
+            // Selecting the first item here fills itemName and lastSubKey before any font can be
+            // chosen. ChangeFont relies on both.
+            this.cmbItem.SelectedIndex = 0;
         }
 
         private void LoadInstalledFonts()
@@ -123,7 +123,7 @@ namespace Windows_8_Font_Changer
             // place and writes it under itemName, so the two must stay in step.
             this.lastSubKey = (byte[]) this.rktest.GetValue(this.itemName);
             this.fontName = "";
-            for (int i = 28; i < (this.lastSubKey.Length - 28); i++)
+            for (int i = 28; i < this.lastSubKey.Length; i++)
             {
                 if (this.lastSubKey[i] >= 0x20)
                 {
@@ -166,13 +166,14 @@ namespace Windows_8_Font_Changer
         }
 
         /// <summary>
-        /// Writes the names captured in Load back to all five items. The bytes before offset 28
-        /// come from whichever value lastSubKey last held.
+        /// Writes the names captured in Load back to all five items. Each item keeps its own bytes
+        /// before offset 28.
         /// </summary>
         private void Cancle()
         {
             for (int count = 0; count < 5; count++)
             {
+                this.lastSubKey = (byte[]) this.rktest.GetValue(this.currentItemName[count]);
                 this.fontName = this.currentFontName[count];
                 int index = 28;
                 for (int i = 0; i < this.fontName.Length; i++)
