@@ -240,7 +240,7 @@ namespace Windows_8_Font_Changer.Tests
 
         private void Raise(string name, string method, EventArgs e)
         {
-            Control control = this.form.Controls.Find(name, true)[0];
+            Control control = this.Find<Control>(name);
             control.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
         }
     }
