@@ -65,8 +65,8 @@ namespace Windows_8_Font_Changer.Tests
         public void ClickingAnItemShowsItsFont()
         {
             this.Start();
-            this.Find<ComboBox>("cmbItem").SelectedIndex = 1;
-            Assert.Equal("DejaVu Serif", this.Find<ComboBox>("cmbFont").Text);
+            this.Find<ComboBox>("cmbItem").SelectedIndex = 2;
+            Assert.Equal("DejaVu Math TeX Gyre", this.Find<ComboBox>("cmbFont").Text);
         }
 
         [Fact]
