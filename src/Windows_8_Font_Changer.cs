@@ -109,8 +109,8 @@ namespace Windows_8_Font_Changer
 
         private void LoadInstalledFonts()
         {
-            InstalledFontCollection onts = new InstalledFontCollection();
-            foreach (FontFamily family in onts.Families)
+            InstalledFontCollection fonts = new InstalledFontCollection();
+            foreach (FontFamily family in fonts.Families)
             {
                 this.cmbFont.Items.Add(family.Name);
             }
