@@ -37,7 +37,7 @@ namespace Windows_8_Font_Changer
         private string[] currentFontName = new string[5];
         private byte[] lastSubKey;
         private RegistryKey rk1 = Microsoft.Win32.Registry.CurrentUser;
-        private RegistryKey rktest;
+        private RegistryKey rkWindowMetrics;
         private Timer timer1 = new Timer();
         private int timeCount;
         private bool Apply = false;
@@ -56,7 +56,7 @@ namespace Windows_8_Font_Changer
             this.InitializeComponent();
             // The key is opened writable because every font choice is written straight back to it.
             // If the key is missing, OpenSubKey returns null and the later reads and writes fail.
-            this.rktest = this.rk1.OpenSubKey(@"Control Panel\Desktop\WindowMetrics\", true);
+            this.rkWindowMetrics = this.rk1.OpenSubKey(@"Control Panel\Desktop\WindowMetrics\", true);
         }
 
         private void Windows_8_Font_Changer_MouseMove(object sender, MouseEventArgs e)
@@ -86,7 +86,7 @@ namespace Windows_8_Font_Changer
                 this.currentItemName[i] = this.cmbItem.Items[i].ToString();
                 // Each value is a binary blob whose face name starts at byte offset 28, stored as
                 // two bytes per character.
-                this.lastSubKey = (byte[]) this.rktest.GetValue(this.currentItemName[i]);
+                this.lastSubKey = (byte[]) this.rkWindowMetrics.GetValue(this.currentItemName[i]);
                 this.fontName = "";
                 // Only bytes of 0x20 and above are kept, so the zero high bytes and the zero
                 // padding drop out. For example, 41 00 72 00 69 00 61 00 6C 00 00 … reads back as
@@ -121,7 +121,7 @@ namespace Windows_8_Font_Changer
             this.itemName = this.cmbItem.SelectedItem.ToString();
             // lastSubKey now holds the bytes of the selected item. ChangeFont edits this buffer in
             // place and writes it under itemName, so the two must stay in step.
-            this.lastSubKey = (byte[]) this.rktest.GetValue(this.itemName);
+            this.lastSubKey = (byte[]) this.rkWindowMetrics.GetValue(this.itemName);
             this.fontName = "";
             for (int i = 28; i < this.lastSubKey.Length; i++)
             {
@@ -162,7 +162,7 @@ namespace Windows_8_Font_Changer
             {
                 this.lastSubKey[i] = 0;
             }
-            this.rktest.SetValue(this.itemName, this.lastSubKey, RegistryValueKind.Binary);
+            this.rkWindowMetrics.SetValue(this.itemName, this.lastSubKey, RegistryValueKind.Binary);
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace Windows_8_Font_Changer
         {
             for (int count = 0; count < 5; count++)
             {
-                this.lastSubKey = (byte[]) this.rktest.GetValue(this.currentItemName[count]);
+                this.lastSubKey = (byte[]) this.rkWindowMetrics.GetValue(this.currentItemName[count]);
                 this.fontName = this.currentFontName[count];
                 int index = 28;
                 for (int i = 0; i < this.fontName.Length; i++)
@@ -186,7 +186,7 @@ namespace Windows_8_Font_Changer
                 {
                     this.lastSubKey[i] = 0;
                 }
-                this.rktest.SetValue(this.currentItemName[count], this.lastSubKey, RegistryValueKind.Binary);
+                this.rkWindowMetrics.SetValue(this.currentItemName[count], this.lastSubKey, RegistryValueKind.Binary);
             }
         }
 
